@@ -1,0 +1,50 @@
+using System;
+
+using Ninject;
+using Ninject.Modules;
+
+namespace SailPlayPlugin.App.DependencyInjection.Controllers
+{
+    public class NinjectController : IDisposable
+    {
+        public IKernel Kernel { get; private set; }
+
+        private readonly NinjectModule Module;
+
+        public NinjectController(NinjectModule modul)
+        {
+            Module = modul;
+
+            ResetModule();
+        }
+
+        public void ResetModule()
+        {
+            Kernel = new StandardKernel(Module);
+        }
+
+        public void SetModule(NinjectModule ninjectModule)
+        {
+            Kernel = new StandardKernel(ninjectModule);
+        }
+
+        public void Dispose()
+        {
+            Dispose(disposing: true);
+            GC.SuppressFinalize(this);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            if(disposing)
+            {
+                Module?.Dispose();
+            }
+        }
+
+        ~NinjectController()
+        {
+            Dispose(false);
+        }
+    }
+}
