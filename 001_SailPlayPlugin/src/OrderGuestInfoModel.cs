@@ -129,7 +129,7 @@ namespace SailPlayPlugin.App.Wpf.Models
                 {
                     _favoriteProductCollection = newCollection;
                     OnPropertyChanged(nameof(FavoriteProductCollection));
-                    OnPropertyChanged(nameof(IsFavoriteProductCollectionEmpty));
+                    OnPropertyChanged("IsFavoriteProductCollectionEmpty");
                 }
             }
         }
@@ -144,7 +144,7 @@ namespace SailPlayPlugin.App.Wpf.Models
                 {
                     _recommendationProductCollection = newCollection;
                     OnPropertyChanged(nameof(RecommendationProductCollection));
-                    OnPropertyChanged(nameof(IsRecommendationProductCollectionEmpty));
+                    OnPropertyChanged("IsRecommendationProductCollectionEmpty");
                 }
             }
         }
@@ -159,7 +159,7 @@ namespace SailPlayPlugin.App.Wpf.Models
                 {
                     _bonusProductCollection = newCollection;
                     OnPropertyChanged(nameof(BonusProductCollection));
-                    OnPropertyChanged(nameof(IsBonusProductCollectionEmpty));
+                    OnPropertyChanged("IsBonusProductCollectionEmpty");
                 }
             }
         }
@@ -174,7 +174,7 @@ namespace SailPlayPlugin.App.Wpf.Models
                 {
                     _personalActionCollection = newCollection;
                     OnPropertyChanged(nameof(PersonalActionCollection));
-                    OnPropertyChanged(nameof(IsPersonalActionCollectionEmpty));
+                    OnPropertyChanged("IsPersonalActionCollectionEmpty");
                 }
             }
         }
@@ -635,7 +635,7 @@ namespace SailPlayPlugin.App.Wpf.Models
 
                     Promocode = order.GetPromocodeData();
                     IsPromocodeActivated = !string.IsNullOrWhiteSpace(Promocode);
-                    PromocodeStatus = IsPromocodeActivated ? CheckPromocode(Promocode) : PromocodeStatus.Undefined;
+                    PromocodeStatus = IsPromocodeActivated ? CheckPromocode(Promocode) : PromocodeStatus.Default;
 
                     IsPointsActivated = false;
                     if (PluginContext.Config.EnabledBonusWriteOff)
@@ -826,7 +826,7 @@ namespace SailPlayPlugin.App.Wpf.Models
                         SetLoadingMessage(CultureHelper.GetCultureString("string_request_for_information_by_promo_code"));
                         PromocodeStatus = CheckPromocode(Promocode, phone);
 
-                        if (PromocodeStatus == PromocodeStatus.ValidPromocode)
+                        if (PromocodeStatus == PromocodeStatus.Applied)
                         {
                             SetLoadingMessage(CultureHelper.GetCultureString("string_application_of_promo_code"));
                             order.SetPromocodeData(Promocode);

@@ -242,7 +242,7 @@ namespace SailPlayPlugin.App.Wpf.Models
                     if (!string.IsNullOrWhiteSpace(Phone))
                     {
                         var userInfoResponce = PluginContext.UserClient.GetUserInfo(new KeyValuePair<UserIdParam, object>(UserIdParam.Phone, Phone));
-                        if (userInfoResponce.Data == null || userInfoResponce.Data.Status != Awesome.Iiko.SailPlayClients.Enums.SailPlayResponceStatuses.Success)
+                        if (userInfoResponce.Data == null || userInfoResponce.Data.Status != Awesome.Iiko.SailPlayClients.Enums.ResponceStatus.Ok)
                         {
                             PluginContext.Operations.AddErrorMessage(string.Format(CultureHelper.GetCultureString("string_failed_get_user_phone_number_info"), Phone));
                             return;
@@ -254,7 +254,7 @@ namespace SailPlayPlugin.App.Wpf.Models
                     else if (!string.IsNullOrWhiteSpace(CardNumber))
                     {
                         var userInfoResponce = PluginContext.UserClient.GetUserInfo(new KeyValuePair<UserIdParam, object>(UserIdParam.CardNumber, CardNumber));
-                        if (userInfoResponce.Data == null || userInfoResponce.Data.Status != Awesome.Iiko.SailPlayClients.Enums.SailPlayResponceStatuses.Success)
+                        if (userInfoResponce.Data == null || userInfoResponce.Data.Status != Awesome.Iiko.SailPlayClients.Enums.ResponceStatus.Ok)
                         {
                             PluginContext.Operations.AddErrorMessage(string.Format(CultureHelper.GetCultureString("string_failed_get_user_card_number_info"), CardNumber));
                             return;
@@ -286,7 +286,7 @@ namespace SailPlayPlugin.App.Wpf.Models
             {
                 try
                 {
-                    BarcodeScannedHelper.OnBarcodeScanned(value, PluginContext.Operations.GetOrderById(_orderId), member: null, _viewManager);
+                    BarcodeScannedHelper.OnBarcodeScanned(value, PluginContext.Operations.GetOrderById(_orderId), os: null, _viewManager);
                 }
                 catch (Exception exception)
                 {

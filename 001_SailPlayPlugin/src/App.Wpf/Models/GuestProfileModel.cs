@@ -372,7 +372,7 @@ namespace SailPlayPlugin.App.Wpf.Models
                             }
                         });
 
-                    if (userResponce?.Data == null || userResponce.Data.Status != Awesome.Iiko.SailPlayClients.Enums.SailPlayResponceStatuses.Success)
+                    if (userResponce?.Data == null || userResponce.Data.Status != Awesome.Iiko.SailPlayClients.Enums.ResponceStatus.Ok)
                     {
                         PluginContext.Operations.AddErrorMessage(CultureHelper.GetCultureString("string_failed_to_save_user_data"));
                         return;
@@ -411,7 +411,7 @@ namespace SailPlayPlugin.App.Wpf.Models
         {
             var userResponce = PluginContext.UserClient.GetUserInfo(new KeyValuePair<UserIdParam, object>(UserIdParam.Phone, _phone));
 
-            if (userResponce.Data == null || userResponce.Data.Status != Awesome.Iiko.SailPlayClients.Enums.SailPlayResponceStatuses.Success)
+            if (userResponce.Data == null || userResponce.Data.Status != Awesome.Iiko.SailPlayClients.Enums.ResponceStatus.Ok)
             {
                 PluginContext.Operations.AddErrorMessage(string.Format(CultureHelper.GetCultureString("string_failed_to_get_information_about_user_number"), _phone));
                 return;

@@ -51,15 +51,15 @@ namespace SailPlayPlugin.App.Models
             };
         
         public UserData GetSailPlayUserData() =>
-            PluginContext.UserClient.GetUserInfo(new KeyValuePair<UserIdParam, object>(UserIdParam.telephone, UserPhone), 1)?.Data;
+            PluginContext.UserClient.GetUserInfo(new KeyValuePair<UserIdParam, object>(UserIdParam.Phone, UserPhone), 1)?.Data;
 
         public IEnumerable<string> GetTags()
         {
             try
             {
-                var userTagsResponce = PluginContext.UserClient.GetUserTags(new KeyValuePair<UserIdParam, object>(UserIdParam.telephone, UserPhone)).Data;
+                var userTagsResponce = PluginContext.UserClient.GetUserTags(new KeyValuePair<UserIdParam, object>(UserIdParam.Phone, UserPhone)).Data;
 
-                if (userTagsResponce != null && userTagsResponce.Status == ResponceStatus.Success)
+                if (userTagsResponce != null && userTagsResponce.Status == ResponceStatus.Ok)
                     return userTagsResponce.Events
                         .Where(item => item.Kind == "flag" && item.IsChainsEvent && item.IsCampaignsEvent)
                         .Select(item => item.Name);
@@ -79,8 +79,8 @@ namespace SailPlayPlugin.App.Models
                 var marketingActionsResponse = PluginContext.UserClient.GetMarketingActions(UserPhone)?.Data;
                 var userTagResponse = PluginContext.UserClient.GetUserTags(UserPhone)?.Data;
 
-                if (marketingActionsResponse != null && marketingActionsResponse.Status == ResponceStatus.Success &&
-                    userTagResponse != null && userTagResponse.Status == ResponceStatus.Success)
+                if (marketingActionsResponse != null && marketingActionsResponse.Status == ResponceStatus.Ok &&
+                    userTagResponse != null && userTagResponse.Status == ResponceStatus.Ok)
                     return marketingActionsResponse.MarketingActions
                         .Where(item => item.Attributes.ContainsKey("type"))
                         .Where(item => item.Attributes["type"].Equals("My Subscription", StringComparison.OrdinalIgnoreCase))
@@ -105,9 +105,9 @@ namespace SailPlayPlugin.App.Models
         {
             try
             {
-                var actionsBalanceResponse = PluginContext.UserClient.GetUserActionsBalance(new KeyValuePair<UserIdParam, object>(UserIdParam.telephone, UserPhone)).Data;
+                var actionsBalanceResponse = PluginContext.UserClient.GetUserActionsBalance(new KeyValuePair<UserIdParam, object>(UserIdParam.Phone, UserPhone)).Data;
 
-                if (actionsBalanceResponse != null && actionsBalanceResponse.Status == ResponceStatus.Success)
+                if (actionsBalanceResponse != null && actionsBalanceResponse.Status == ResponceStatus.Ok)
                     return actionsBalanceResponse.MarketingActionInfo
                         .Where(item =>
                         {
@@ -159,7 +159,7 @@ namespace SailPlayPlugin.App.Models
             {
                 var userData = GetSailPlayUserData();
                 
-                if (userData != null && userData.Status == ResponceStatus.Success)
+                if (userData != null && userData.Status == ResponceStatus.Ok)
                     return userData.History;
             }
             catch (Exception e)
@@ -311,7 +311,7 @@ namespace SailPlayPlugin.App.Models
             {
                 var actionsResponse = PluginContext.UserClient.GetMarketingActions(UserPhone).Data;
 
-                if (actionsResponse != null && actionsResponse.Status == ResponceStatus.Success)
+                if (actionsResponse != null && actionsResponse.Status == ResponceStatus.Ok)
                     return actionsResponse.MarketingActions
                         .Where(item => item != null)
                         .Where(item => item.Status == 2)
@@ -381,7 +381,7 @@ namespace SailPlayPlugin.App.Models
             {
                 var userAttributeResponse = PluginContext.UserClient.GetUserAttributes(UserPhone)?.Data;
 
-                if (userAttributeResponse == null || userAttributeResponse.Status != ResponceStatus.Success)
+                if (userAttributeResponse == null || userAttributeResponse.Status != ResponceStatus.Ok)
                     return Enumerable.Empty<Product>();
                 if (userAttributeResponse.Result == null)
                     return Enumerable.Empty<Product>();

@@ -69,7 +69,7 @@ namespace SailPlayPlugin.App.Extensions.Order
                                 orderAttributes
                             }
                         },
-                        new(UserIdParam.PhoneNumber, checkinData.UserPhone)
+                        new(UserIdParam.Phone, checkinData.UserPhone)
                     )
                     : PluginContext.PurchaseClient.CreatePurchase
                     (

@@ -105,7 +105,7 @@ namespace SailPlayPlugin.App.Wpf.ViewModels
         public ObservableCollection<Product> RecommendationProductCollection
         {
             get => Model?.RecommendationProductCollection;
-            set => Model.FavoriteProductCollection = value;
+            set => Model.RecommendationProductCollection = value;
         }
         public ObservableCollection<MarketingAction> PersonalActionCollection
         {

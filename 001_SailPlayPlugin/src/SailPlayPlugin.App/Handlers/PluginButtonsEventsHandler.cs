@@ -1,4 +1,3 @@
-using Awesome.Iiko.ViewSession.Exceptions;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.UI;

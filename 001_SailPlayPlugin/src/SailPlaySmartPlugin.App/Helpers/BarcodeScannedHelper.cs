@@ -96,11 +96,11 @@ namespace SailPlayPlugin.App.Helpers
 		/// <returns>true - штрих-код обработан</returns>
 		public static bool OnCardCheckInScanned(string barcode, IOrder order, IOperationService os, IViewManager vm)
 		{
-			var response = PluginContext.UserClient.GetUserInfo(new KeyValuePair<UserIdParam, object>(UserIdParam.Card, barcode));
+			var response = PluginContext.UserClient.GetUserInfo(new KeyValuePair<UserIdParam, object>(UserIdParam.CardNumber, barcode));
 			var userResponce = response.Data;
 			if (userResponce?.Status != Awesome.Iiko.SailPlayClients.Enums.ResponceStatus.Ok)
 			{
-				os.AddErrorMessage(string.Format(CultureHelper.GetCultureString("string_failed_get_user_card_number_info"), barcode));
+				(os ?? PluginContext.Operations).AddErrorMessage(string.Format(CultureHelper.GetCultureString("string_failed_get_user_card_number_info"), barcode));
 				return false;
 			}
 
@@ -129,7 +129,7 @@ namespace SailPlayPlugin.App.Helpers
 
 			if (userResponce?.Status != Awesome.Iiko.SailPlayClients.Enums.ResponceStatus.Ok)
 			{
-				os.AddErrorMessage(string.Format(CultureHelper.GetCultureString("string_failed_get_user_phone_number_info"), barcode));
+				(os ?? PluginContext.Operations).AddErrorMessage(string.Format(CultureHelper.GetCultureString("string_failed_get_user_phone_number_info"), barcode));
 				return false;
 			}
 

@@ -5,7 +5,7 @@ namespace SailPlayPlugin.App.Helpers
 {
 	internal static class SailPlayConfigHelper
 	{
-		public static SailPlayConfig ToSailPlayConfig(IPluginConfig config)
+		public static SailPlayConfig ToSailPlayConfig(this IPluginConfig config)
 		{
 			return new SailPlayConfig
 			{

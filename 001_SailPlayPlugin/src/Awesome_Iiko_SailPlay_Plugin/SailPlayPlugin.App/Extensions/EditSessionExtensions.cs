@@ -1,5 +1,6 @@
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Common;
+using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Editors;
 using Resto.Front.Api.Exceptions;
 using Resto.Front.Api.Orders;
@@ -28,7 +29,7 @@ namespace SailPlayPlugin.App.Extensions
                 return editSession;
             }
 
-            if (calcData.Status != Awesome.Iiko.SailPlayClients.Enums.ResponceStatus.Success)
+            if (calcData.Status != Awesome.Iiko.SailPlayClients.Enums.ResponceStatus.Ok)
             {
                 return editSession;
             }

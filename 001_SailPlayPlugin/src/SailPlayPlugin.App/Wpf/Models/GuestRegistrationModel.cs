@@ -209,7 +209,7 @@ namespace SailPlayPlugin.App.Wpf.Models
                 SetLoadingMessage(CultureHelper.GetCultureString("string_checking_existing_guests"));
 
                 var response = PluginContext.UserClient.GetUserInfo(
-                    new KeyValuePair<UserIdParam, object>(UserIdParam.CardNumber, _phone));
+                    new KeyValuePair<UserIdParam, object>(UserIdParam.Phone, _phone));
 
                 if (response == null)
                 {
@@ -236,7 +236,7 @@ namespace SailPlayPlugin.App.Wpf.Models
                     userInfo = PluginContext.UserClient.CreateUser(
                         new Dictionary<UserIdParam, object>
                         {
-                            {UserIdParam.CardNumber, _phone }
+                            {UserIdParam.Phone, _phone }
                         }).Data;
 
                     if (userInfo?.Status != ResponceStatus.Ok)
@@ -255,8 +255,8 @@ namespace SailPlayPlugin.App.Wpf.Models
                     userInfo = PluginContext.UserClient.CreateUser(
                         new Dictionary<UserIdParam, object>
                         {
-                            {UserIdParam.CardNumber, _phone },
-                            {UserIdParam.CardNumber2, _cardNumber },
+                            {UserIdParam.Phone, _phone },
+                            {UserIdParam.CardNumber, _cardNumber },
                         }).Data;
 
                     if (userInfo?.Status == ResponceStatus.Ok)
@@ -276,7 +276,7 @@ namespace SailPlayPlugin.App.Wpf.Models
                     var createForCardResponce = PluginContext.UserClient.CreateUser(
                         new Dictionary<UserIdParam, object>
                         {
-                            {UserIdParam.CardNumber2, _cardNumber }
+                            {UserIdParam.CardNumber, _cardNumber }
                         });
 
                     // Необходим для связывания карты с пользоватлем
@@ -288,8 +288,8 @@ namespace SailPlayPlugin.App.Wpf.Models
 
                     // Связывание карты и пользователя
                     userInfo = PluginContext.UserClient.MergeUsers(
-                        new KeyValuePair<FromUserParam, object>(FromUserParam.CardNumber2, _cardNumber),
-                        new KeyValuePair<ToUserParam, object>(ToUserParam.CardNumber, _phone))
+                        new KeyValuePair<FromUserParam, object>(FromUserParam.CardNumber, _cardNumber),
+                        new KeyValuePair<ToUserParam, object>(ToUserParam.Phone, _phone))
                         .Data;
 
                     if (userInfo?.Status != ResponceStatus.Ok)

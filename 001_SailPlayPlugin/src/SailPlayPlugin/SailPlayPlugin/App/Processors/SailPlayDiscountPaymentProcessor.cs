@@ -31,7 +31,7 @@ namespace Processors.SailPlay
 
             try
             {
-                disposable = PluginContext.Operations.RegisterPaymentSystem(new SailPlayDiscountPaymentProcessor(), false);
+                disposable = SailPlayPlugin.PluginContext.Operations.RegisterPaymentSystem(new SailPlayDiscountPaymentProcessor(), false);
 
                 Log.Information("{ProcessorName} was registered.", nameof(SailPlayDiscountPaymentProcessor));
             }

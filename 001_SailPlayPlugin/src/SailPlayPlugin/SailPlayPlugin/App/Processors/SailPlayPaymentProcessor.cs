@@ -30,7 +30,7 @@ namespace Processors.SailPlay
 
             try
             {
-                disposable = PluginContext.Operations.RegisterPaymentSystem(new SailPlayPaymentProcessor(), false);
+                disposable = SailPlayPlugin.PluginContext.Operations.RegisterPaymentSystem(new SailPlayPaymentProcessor(), false);
 
                 Log.Information("{ProcessorName} was registered.", nameof(SailPlayPaymentProcessor));
             }

@@ -1,5 +1,4 @@
 using Awesome.Iiko.SailPlayClients.ResponceContent;
-using Awesome.Iiko.SailPlayClients.StateClients;
 using Resto.Front.Api.Data.Common;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Data.Payments;

@@ -1,6 +1,5 @@
 using Awesome.Iiko.SailPlayClients.Models;
 using Awesome.Iiko.SailPlayClients.ResponceContent;
-using Awesome.Iiko.SailPlayClients.StateClients;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Assortment;
 using Resto.Front.Api.Data.Orders;
