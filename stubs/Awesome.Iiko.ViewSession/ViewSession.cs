@@ -14,7 +14,7 @@ namespace Awesome.Iiko.ViewSession
         /// <summary>The window shown now, or null.</summary>
         object CurrentView { get; }
 
-        /// <summary>Shows the generated window in place of the current one and waits until the session has no window left.</summary>
+        /// <summary>Shows the generated window in place of the current one and, off the window thread, waits until the session has no window left.</summary>
         void ShowView(Func<object> generator);
 
         /// <summary>Closes the current window.</summary>
@@ -82,7 +82,11 @@ namespace Awesome.Iiko.ViewSession
                 throw;
             }
 
-            _empty.Wait();
+            // Called from a window's own command (on the dispatcher thread) it just swaps the window.
+            if (!dispatcher.CheckAccess())
+            {
+                _empty.Wait();
+            }
         }
 
         public void Close()
@@ -96,6 +100,12 @@ namespace Awesome.Iiko.ViewSession
         /// <summary>Runs the action on the dispatcher thread and waits for it (the one call form Mono's WindowsBase implements).</summary>
         private static void Run(Dispatcher dispatcher, Action action)
         {
+            if (dispatcher.CheckAccess())
+            {
+                action();
+                return;
+            }
+
             Exception error = null;
 
             using (var done = new ManualResetEventSlim())
