@@ -22,14 +22,7 @@ namespace SailPlayServer
             }
 
             var seedPath = args.Length > 1 ? args[1] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed.json");
-            var state = new ServerState(JsonConvert.DeserializeObject<Seed>(File.ReadAllText(seedPath), WireFormat.Settings));
-
-            var listener = new HttpListener();
-            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-            listener.Start();
-            Print($"Listening on http://127.0.0.1:{port}/, seed {seedPath}");
-
-            new Thread(() => Serve(listener, state)) { IsBackground = true }.Start();
+            var listener = Start(port, seedPath);
 
             // Runs until killed; when stdin is a pipe or terminal, also until it closes.
             if (StdinIsDevNull())
@@ -41,6 +34,20 @@ namespace SailPlayServer
             Print("stdin closed, stopping");
             listener.Stop();
             return 0;
+        }
+
+        /// <summary>Serves the seeded state on a background thread until the listener is stopped (used by Main and the tests).</summary>
+        public static HttpListener Start(int port, string seedPath)
+        {
+            var state = new ServerState(JsonConvert.DeserializeObject<Seed>(File.ReadAllText(seedPath), WireFormat.Settings));
+
+            var listener = new HttpListener();
+            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+            listener.Start();
+            Print($"Listening on http://127.0.0.1:{port}/, seed {seedPath}");
+
+            new Thread(() => Serve(listener, state)) { IsBackground = true }.Start();
+            return listener;
         }
 
         public static void Print(string line)
