@@ -29,11 +29,11 @@ namespace SailPlayPlugin.App.Helpers
 				// Сравниваем ключ редко меняющейся настройки (настройка языка)
 				if (_lastLangKey != languageCode)
 				{
-					_lastLangKey = languageCode;
 					var resDictionaryPath = new Uri(string.Format(CultureStringsResPathFormat, languageCode), UriKind.Relative);
 
 					var resDictionary = new ResourceDictionary() { Source = resDictionaryPath };
 					_lastResourceDictionary = resDictionary;
+					_lastLangKey = languageCode;
 
 					return resDictionary;
 				}
