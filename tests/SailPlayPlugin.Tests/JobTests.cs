@@ -157,6 +157,15 @@ namespace SailPlayPlugin.Tests
         }
 
         [Fact]
+        public void OrderScreenClearsSailPlayPayments()
+        {
+            using var f = new Front();
+            var id = Paid(f);
+            f.Host.OpenOrderScreen(id);
+            Assert.Empty(f.Host.GetOrder(id).Payments);
+        }
+
+        [Fact]
         public void ChequeLines()
         {
             using var f = new Front();
