@@ -57,7 +57,8 @@ namespace SailPlayPlugin.Tests
             Host = new FrontHost(Configs, pin, new[]
             {
                 new Product(Borscht, "Borscht", 350),
-                new Product(Pelmeni, "Pelmeni", 420)
+                new Product(Pelmeni, "Pelmeni", 420),
+                new Product(new Guid("33333333-3333-3333-3333-333333333333"), "Kompot", 120)
             });
             PluginContext.ResetModule();
             PluginContext.AppCache.Remove(nameof(PluginConfig));

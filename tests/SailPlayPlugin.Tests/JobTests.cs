@@ -166,6 +166,20 @@ namespace SailPlayPlugin.Tests
         }
 
         [Fact]
+        public void GiftAddedOnPaymentScreenAndCleared()
+        {
+            using var f = new Front();
+            var id = f.NewOrder(Front.Borscht);
+            f.Host.ScanBarcode(id, "KOMPOTGIFT");
+            f.Host.GoToPaymentScreen(id);
+            var gift = f.Host.GetOrder(id).Items.OfType<IOrderProductItem>().Single(i => i.Product.Name == "Kompot");
+            Assert.Equal(1m, gift.Price);
+            Assert.True(f.Host.GetOrder(id).PositionIsGift(gift.Id));
+            f.Host.OpenOrderScreen(id);
+            Assert.Single(f.Host.GetOrder(id).Items);
+        }
+
+        [Fact]
         public void ChequeLines()
         {
             using var f = new Front();

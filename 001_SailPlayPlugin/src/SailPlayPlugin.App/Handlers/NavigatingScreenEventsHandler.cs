@@ -90,6 +90,7 @@ namespace SailPlayPlugin.App.Handlers
                     }
                     
                     viewManager.ShowRetryCalcIfError(operationService, order);
+                    order.ProcessingAddingGiftsToOrder(operationService);
                     order.AddSailPlayDiscount(operationService);
                 }
                 catch (InvalidOperationException exception)
