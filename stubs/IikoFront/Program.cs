@@ -131,7 +131,9 @@ namespace IikoFront
                 case "loyalty":
                     if (!host.PressButton("Loyalty program"))
                     {
-                        Console.WriteLine($"  no such button; buttons: {string.Join(", ", host.ButtonCaptions)}");
+                        Console.WriteLine(host.ButtonCaptions.Count == 0
+                            ? "  the plug-in added no button: its caption comes from the WPF strings, which have no runtime here"
+                            : $"  no such button; buttons: {string.Join(", ", host.ButtonCaptions)}");
                     }
                     break;
                 case "screen":
