@@ -46,6 +46,11 @@ namespace IikoFront
                 new Product(new Guid("44444444-4444-4444-4444-444444444444"), "Blini", 250)
             });
             host.MessageAdded += message => Console.WriteLine($"  >> {message}");
+            host.YesNoAnswer = (title, message) =>
+            {
+                Console.Write("  answer y/n: ");
+                return Console.ReadLine()?.Trim().StartsWith("y", StringComparison.OrdinalIgnoreCase) == true;
+            };
             host.LogWritten += entry =>
             {
                 Console.WriteLine($"  log {entry}");
