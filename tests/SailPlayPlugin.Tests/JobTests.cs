@@ -2,8 +2,12 @@ using System;
 using System.IO;
 using System.Linq;
 using Awesome.Iiko.MtsClients.Enum;
+using Awesome.Iiko.ViewSession;
+using Ninject;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.InMemory;
+using Resto.Front.Api.UI;
+using SailPlayPlugin.App.Wpf.Models;
 using SailPlayPlugin.App.Extensions.Order;
 using Xunit;
 
@@ -200,6 +204,16 @@ namespace SailPlayPlugin.Tests
             Assert.Equal(warned, Front.WaitFor(() => f.Logged($"new version of the plugin is available: \"{latest}\""), warned ? 10000 : 500));
         }
 
+        [Fact]
+        public void GuestProfileStaysOpenWithViewManager()
+        {
+            using var f = new Front();
+            var views = new Views();
+            PluginContext.Kernel.Bind<IViewSession>().ToMethod(_ => views);
+            new GuestProfileModel(Front.Phone, f.NewOrder(), views, _ => { });
+            Assert.Equal(0, views.Shown);
+        }
+
         internal static Guid Paid(Front f)
         {
             var id = f.NewOrder(Front.Borscht, Front.Pelmeni);
@@ -208,6 +222,28 @@ namespace SailPlayPlugin.Tests
             f.Host.GetOrder(id).SetPointsData(100);
             f.Host.GoToPaymentScreen(id);
             return id;
+        }
+
+        /// <summary>A window session and keyboard that only count the windows asked for.</summary>
+        private sealed class Views : IViewSession, IViewManager
+        {
+            public int Shown;
+
+            public object CurrentView => null;
+
+            public void ShowView(Func<object> generator) => Shown++;
+
+            public void Close()
+            {
+            }
+
+            public string ShowKeyboard(string title, string initialText, bool isMultiline, int maxLength, bool capitalize, bool isPassword) => null;
+
+            public void ShowClosePopup(string title, string message)
+            {
+            }
+
+            public bool ShowYesNoPopup(string title, string message) => false;
         }
     }
 }

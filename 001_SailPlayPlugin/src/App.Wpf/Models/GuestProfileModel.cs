@@ -187,7 +187,7 @@ namespace SailPlayPlugin.App.Wpf.Models
 
         public GuestProfileModel(string phone, Guid? orderId, IViewManager viewManager, Action<Exception> onError)
         {
-            if (_viewManager == null)
+            if (viewManager == null)
             {
                 PluginContext.ViewSession.ShowView(() => ActionSelectorView.Generator(orderId.Value, viewManager, onError));
             }
