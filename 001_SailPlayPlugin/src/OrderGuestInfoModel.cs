@@ -782,7 +782,8 @@ namespace SailPlayPlugin.App.Wpf.Models
             {
                 try
                 {
-                    if (IsPointsActivated)//Деактивация списания бонусов
+                    var isPointsActivated = IsPointsActivated;
+                    if (isPointsActivated)//Деактивация списания бонусов
                     {
                         Points = 0;
                     }
@@ -794,7 +795,7 @@ namespace SailPlayPlugin.App.Wpf.Models
                             Points = _pointsMax;
                         }
                     }
-                    IsPointsActivated = !IsPointsActivated;
+                    IsPointsActivated = !isPointsActivated;
                     PluginContext.Operations.GetOrderById(OrderId).SetPointsData(Points);
                 }
                 finally
