@@ -279,7 +279,8 @@ namespace SailPlayPlugin.App.Wpf.Models
                     order.SetCheckinData(CheckinData.Parse(userInfo, false));
                 }
 
-                if (!string.IsNullOrWhiteSpace(userInfo.FirstName)
+                if (_orderId != null
+                    && !string.IsNullOrWhiteSpace(userInfo.FirstName)
                     && !string.IsNullOrWhiteSpace(userInfo.LastName)
                     && !string.IsNullOrWhiteSpace(userInfo.MiddleName))
                     PluginContext.ViewSession.ShowView(() => OrderGuestInfoView.Generator(_orderId.Value, _viewManager, _onError));
