@@ -71,7 +71,7 @@ namespace SailPlayPlugin.App.Wpf.ViewModels
             Model?.MaleSelect();
         }, _ =>
         {
-            return Gender == Gender.Male;
+            return Gender != Gender.Male;
         });
 
         public RelayCommand FemaleSelectCommand => new RelayCommand(_ =>
@@ -79,7 +79,7 @@ namespace SailPlayPlugin.App.Wpf.ViewModels
             Model?.FemaleSelect();
         }, _ =>
         {
-            return Gender == Gender.Female;
+            return Gender != Gender.Female;
         });
 
         public RelayCommand CloseCommand => new RelayCommand(_ =>
