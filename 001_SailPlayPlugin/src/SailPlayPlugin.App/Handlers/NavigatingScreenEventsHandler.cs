@@ -85,7 +85,7 @@ namespace SailPlayPlugin.App.Handlers
                         if(!isSmsCorret)
                         {
                             operationService.AddErrorMessage("string_sms_code_was_not_confirmed_for_payment_you_need_to_confirm".GetCultureString());
-                            return;
+                            throw new OperationCanceledException();
                         }
                     }
                     
@@ -96,6 +96,10 @@ namespace SailPlayPlugin.App.Handlers
                 catch (InvalidOperationException exception)
                 {
                     Log.Information(exception.Message);
+                }
+                catch (OperationCanceledException)
+                {
+                    throw;
                 }
                 catch (Exception exception)
                 {
