@@ -7,8 +7,8 @@ using Ninject;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.InMemory;
 using Resto.Front.Api.UI;
-using SailPlayPlugin.App.Wpf.Models;
 using SailPlayPlugin.App.Extensions.Order;
+using SailPlayPlugin.App.Wpf.Models;
 using Xunit;
 
 namespace SailPlayPlugin.Tests
