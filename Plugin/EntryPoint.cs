@@ -25,7 +25,7 @@ namespace Plugin
 			{
 				InitializeComponents();
 				ViewSession.Initialize();
-				SailPlayPlugin.Plugin.Run(subscriptions, "iiko-sailplay", "dev", "1.4.10");
+				SailPlayPlugin.Plugin.Run(subscriptions, Consts.ProjectName, Consts.ReleaseType, Consts.ReleaseVersion);
 			}
 			catch (Exception e)
 			{
@@ -41,37 +41,37 @@ namespace Plugin
 
 		private static void InitializeLogger()
 		{
-			Log.Logger = new LoggerConfiguration().Enrich.WithProperty("ProjectName", "iiko-sailplay").Enrich.WithProperty("SourceName", "plugin")
-				.Enrich.WithProperty("ReleaseVersion", "1.4.10")
-				.Enrich.WithProperty("ReleaseType", "dev")
-				.WriteTo.Sentry(delegate(SentrySerilogOptions item)
+			Log.Logger = new LoggerConfiguration().Enrich.WithProperty("ProjectName", Consts.ProjectName).Enrich.WithProperty("SourceName", Consts.SourceName)
+				.Enrich.WithProperty("ReleaseVersion", Consts.ReleaseVersion)
+				.Enrich.WithProperty("ReleaseType", Consts.ReleaseType)
+				.WriteTo.Sentry(options =>
 				{
-					item.Dsn = "https://00000000000000000000000000000000@sentry.example/0";
-					item.SendDefaultPii = true;
-					item.StackTraceMode = StackTraceMode.Enhanced;
-					item.MaxBreadcrumbs = 100;
-					item.Environment = "dev";
-					item.Release = "1.4.10";
-					item.MinimumBreadcrumbLevel = LogEventLevel.Information;
-					item.MinimumEventLevel = LogEventLevel.Warning;
-					item.DefaultTags.Add("ProjectName", "iiko-sailplay");
-					item.DefaultTags.Add("SourceName", "plugin");
-					item.DefaultTags.Add("ReleaseVersion", "1.4.10");
-					item.DefaultTags.Add("ReleaseType", "dev");
-					AddIikoTags(item);
+					options.Dsn = Consts.SentryDsn;
+					options.SendDefaultPii = true;
+					options.StackTraceMode = StackTraceMode.Enhanced;
+					options.MaxBreadcrumbs = 100;
+					options.Environment = Consts.ReleaseType;
+					options.Release = Consts.ReleaseVersion;
+					options.MinimumBreadcrumbLevel = LogEventLevel.Information;
+					options.MinimumEventLevel = LogEventLevel.Warning;
+					options.DefaultTags.Add("ProjectName", Consts.ProjectName);
+					options.DefaultTags.Add("SourceName", Consts.SourceName);
+					options.DefaultTags.Add("ReleaseVersion", Consts.ReleaseVersion);
+					options.DefaultTags.Add("ReleaseType", Consts.ReleaseType);
+					AddIikoTags(options);
 				})
 				.WriteTo.IikoSink(null)
 				.CreateLogger();
 		}
 
-		private static void AddIikoTags(SentrySerilogOptions item)
+		private static void AddIikoTags(SentrySerilogOptions options)
 		{
 			Resto.Front.Api.Data.Organization.ITerminal hostTerminal = PluginContext.Operations.GetHostTerminal();
-			item.DefaultTags.Add("TerminalId", hostTerminal.Id.ToString());
-			item.DefaultTags.Add("TerminalName", hostTerminal.Name);
+			options.DefaultTags.Add("TerminalId", hostTerminal.Id.ToString());
+			options.DefaultTags.Add("TerminalName", hostTerminal.Name);
 			Resto.Front.Api.Data.Organization.IRestaurant hostRestaurant = PluginContext.Operations.GetHostRestaurant();
-			item.DefaultTags.Add("RestaurantName", hostRestaurant.Name);
-			item.DefaultTags.Add("DepartmentCode", hostRestaurant.DepartmentCode);
+			options.DefaultTags.Add("RestaurantName", hostRestaurant.Name);
+			options.DefaultTags.Add("DepartmentCode", hostRestaurant.DepartmentCode);
 		}
 
 		public void Dispose()
@@ -96,18 +96,18 @@ namespace Plugin
 				catch (InvalidComObjectException)
 				{
 				}
-				catch (Exception e2)
+				catch (Exception e)
 				{
-					PluginContext.Log.Error(e2.Message, e2);
+					PluginContext.Log.Error(e.Message, e);
 				}
 			}
 			try
 			{
 				ViewSession.Shutdown();
 			}
-			catch (Exception e3)
+			catch (Exception e)
 			{
-				PluginContext.Log.Error(e3.Message, e3);
+				PluginContext.Log.Error(e.Message, e);
 			}
 			Log.CloseAndFlush();
 			PluginContext.Log.Info("Plugin stopped.");

@@ -2,7 +2,6 @@ using System;
 using Plugin.LogEventSinks;
 using Serilog;
 using Serilog.Configuration;
-using Serilog.Core;
 using Serilog.Events;
 
 namespace Plugin.Extensions
@@ -11,7 +10,7 @@ namespace Plugin.Extensions
 	{
 		public static LoggerConfiguration IikoSink(this LoggerSinkConfiguration loggerConfiguration, IFormatProvider formatProvider = null)
 		{
-			return loggerConfiguration.Sink(new IikoSink(formatProvider), LogEventLevel.Verbose, (LoggingLevelSwitch)null);
+			return loggerConfiguration.Sink(new IikoSink(formatProvider), LogEventLevel.Verbose, null);
 		}
 	}
 }
