@@ -18,9 +18,9 @@ namespace Processors.SailPlay
     /// </summary>
     public sealed class SailPlayDiscountPaymentProcessor : MarshalByRefObject, IPaymentProcessor
     {
-        public string PaymentSystemKey => $"sailplay discount";
+        public string PaymentSystemKey => Consts.SailPlayDiscountSystemKey;
 
-        public string PaymentSystemName => "SailPlay discount";
+        public string PaymentSystemName => Consts.SailPlayDiscountSystemName;
 
         /// <summary>
         /// Регистрация системы.

@@ -11,9 +11,9 @@ namespace SailPlayPlugin.App.DependencyInjection.Controllers
 
         private readonly NinjectModule Module;
 
-        public NinjectController(NinjectModule modul)
+        public NinjectController(NinjectModule module)
         {
-            Module = modul;
+            Module = module;
 
             ResetModule();
         }

@@ -49,7 +49,7 @@ namespace SailPlayPlugin.App.DependencyInjection.Modules
         {
             Kernel.Bind<IPluginConfig>()
                 .ToMethod(context => PluginContext.AppCache.GetOrAdd(
-                    $"{nameof(PluginConfig)}", PluginConfigHelper.Load, DateTimeOffset.Now.AddMinutes(1)
+                    nameof(PluginConfig), PluginConfigHelper.Load, DateTimeOffset.Now.AddMinutes(1)
                 ))
                 .InSingletonScope();
             
@@ -74,7 +74,7 @@ namespace SailPlayPlugin.App.DependencyInjection.Modules
         {
             Kernel.Bind<IMtsConfig>()
                 .ToMethod(context => PluginContext.AppCache.GetOrAdd(
-                    $"{nameof(MtsConfig)}", MtsConfigHelper.Load, DateTimeOffset.Now.AddMinutes(1)
+                    nameof(MtsConfig), MtsConfigHelper.Load, DateTimeOffset.Now.AddMinutes(1)
                 ))
                 .InSingletonScope();
 
