@@ -350,7 +350,7 @@ namespace SailPlayPlugin.App.Models
             {
                 PluginContext.Operations.TryEditCurrentOrder((arg) =>
                 {
-                    iikoGuest = CreateIikoGuestFromThis(arg.Item2);
+                    iikoGuest = CreateIikoGuestFromThis(arg.OperationService);
                 });
             }
             catch (Exception e)

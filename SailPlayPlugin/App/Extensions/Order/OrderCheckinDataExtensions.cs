@@ -33,15 +33,15 @@ namespace SailPlayPlugin.App.Extensions.Order
                 {
                     order = order.GetCurrentVersion();
 
-                    var targetCheckin = checkinData?.TryGetOrCreateIikoGuestFromThis(arg.Item2);
+                    var targetCheckin = checkinData?.TryGetOrCreateIikoGuestFromThis(arg.OperationService);
 
                     if (targetCheckin is null)
                     {
-                        arg.Item2.RemoveOrderClient(order);
+                        arg.OperationService.RemoveOrderClient(order);
                     }
                     else
                     {
-                        arg.Item2.AddClientToOrder(PluginContext.Credentials, order, targetCheckin);
+                        arg.OperationService.AddClientToOrder(PluginContext.Credentials, order, targetCheckin);
                     }
                 });
             }

@@ -47,7 +47,7 @@ namespace SailPlayPlugin.App.Extensions.Order
                 {
                     PluginContext.Operations.TryEditCurrentOrder((arg) =>
                     {
-                        order = order.SetExternalData(key, data, arg.Item2, false);
+                        order = order.SetExternalData(key, data, arg.OperationService, false);
                     });
                 }
                 else

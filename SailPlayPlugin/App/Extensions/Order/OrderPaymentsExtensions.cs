@@ -14,7 +14,7 @@ namespace SailPlayPlugin.App.Extensions.Order
     {
         public static int GetSailPlayPointsCount(this IOrder order)
         {
-            order = order?.GetCurrentVersion() ?? null;
+            order = order?.GetCurrentVersion();
 
             if (order is null)
                 return 0;
@@ -29,7 +29,7 @@ namespace SailPlayPlugin.App.Extensions.Order
 
         public static decimal GetSailPlayDiscountPointsCount(this IOrder order)
         {
-            order = order?.GetCurrentVersion() ?? null;
+            order = order?.GetCurrentVersion();
 
             if (order is null)
                 return 0;
@@ -44,7 +44,7 @@ namespace SailPlayPlugin.App.Extensions.Order
 
         public static IOrder AddSailPlayDiscount(this IOrder order, Resto.Front.Api.IOperationService operationService = null)
         {
-            order = order?.GetCurrentVersion() ?? null;
+            order = order?.GetCurrentVersion();
 
             if (order is null)
                 return order;

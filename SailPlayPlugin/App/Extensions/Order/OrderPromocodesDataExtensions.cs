@@ -34,11 +34,11 @@ namespace SailPlayPlugin.App.Extensions.Order
                 {
                     order = order.GetCurrentVersion();
 
-                    var editSession = arg.Item2.CreateEditSession();
+                    var editSession = arg.OperationService.CreateEditSession();
 
                     editSession.ChangeOrderIikoCard5Coupon(promocode, order);
 
-                    editSession.SubmitChanges(arg.Item2);
+                    editSession.SubmitChanges(arg.OperationService);
                 });
             }
             catch (Exception ex)

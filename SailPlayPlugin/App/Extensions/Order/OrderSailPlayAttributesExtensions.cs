@@ -40,8 +40,6 @@ namespace SailPlayPlugin.App.Extensions.Order
 
         private static string GetPremiumValue(this IOrder order)
         {
-            string premiumValue = null;
-
             try
             {
                 var premiumStatus = order.GetPremiumStatus();
@@ -54,13 +52,11 @@ namespace SailPlayPlugin.App.Extensions.Order
                 Log.Error(e, "An error occurred while attempting to determine the value of the Premium attribute: {ErrorMessage}", e.Message);
             }
 
-            return premiumValue;
+            return null;
         }
 
         private static string GetTimeoutValue(this IOrder order)
         {
-            string timeout = null;
-
             try
             {
                 return order.GetTimeoutData()?.ToString().ToLower();
@@ -70,7 +66,7 @@ namespace SailPlayPlugin.App.Extensions.Order
                 Log.Error(e, "An error occurred while attempting to determine the value of the Timeout attribute: {ErrorMessage}", e.Message);
             }
 
-            return timeout;
+            return null;
         }
 
         private static string GetNotDiscountValue(this IOrder order)
