@@ -91,7 +91,7 @@ namespace SailPlayPlugin.App.Handlers
 
             try
             {
-                var pt = PluginContext.Operations.GetPaymentTypes().Select(item => new
+                var paymentTypes = PluginContext.Operations.GetPaymentTypes().Select(item => new
                 {
                     item.Name,
                     item.IsCombinable,
@@ -99,7 +99,7 @@ namespace SailPlayPlugin.App.Handlers
                     item.IsHidden
                 });
 
-                Log.Information("Payment types: {PaymentTypes}", pt);
+                Log.Information("Payment types: {PaymentTypes}", paymentTypes);
             }
             catch (Exception exception)
             {

@@ -15,9 +15,10 @@ namespace SailPlayPlugin.App.Handlers
 
         internal IikoBarcodeScannedHandler()
         {
-            CompositeDisposable compositeDisposable = new CompositeDisposable();
-            compositeDisposable.Add(PluginContext.Notifications.OrderEditBarcodeScanned.Subscribe(OnOrderEditBarcodeScanned));
-            subscription = compositeDisposable;
+            subscription = new CompositeDisposable
+            {
+                PluginContext.Notifications.OrderEditBarcodeScanned.Subscribe(OnOrderEditBarcodeScanned)
+            };
         }
 
         public void Dispose()

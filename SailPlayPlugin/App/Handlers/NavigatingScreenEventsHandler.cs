@@ -71,18 +71,18 @@ namespace SailPlayPlugin.App.Handlers
                 try
                 {
 
-                    var chekinData = order.GetCheckinData();
+                    var checkinData = order.GetCheckinData();
 
-                    if (chekinData is not null && chekinData.IsNeedSmsVerification)
+                    if (checkinData is not null && checkinData.IsNeedSmsVerification)
                     {
-                        bool isSmsCorret = false;
+                        bool isSmsCorrect = false;
 
                         PluginContext.ViewSession.ShowView(() =>
                         {
-                            return SmsKeyboardView.Generator(chekinData.UserPhone, viewManager, isCorrect => isSmsCorret = isCorrect);
+                            return SmsKeyboardView.Generator(checkinData.UserPhone, viewManager, isCorrect => isSmsCorrect = isCorrect);
                         });
 
-                        if(!isSmsCorret)
+                        if(!isSmsCorrect)
                         {
                             operationService.AddErrorMessage("string_sms_code_was_not_confirmed_for_payment_you_need_to_confirm".GetCultureString());
                             throw new OperationCanceledException();

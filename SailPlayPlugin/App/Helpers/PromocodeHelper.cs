@@ -37,12 +37,12 @@ namespace SailPlayPlugin.App.Helpers
 				return PromocodeStatus.NotFound;
 			}
 
-			var serchedPromocode = promocodes.Promocodes.FirstOrDefault(item => item.Number.Equals(promocodeString, StringComparison.OrdinalIgnoreCase));
-			if (serchedPromocode == null)
+			var searchedPromocode = promocodes.Promocodes.FirstOrDefault(item => item.Number.Equals(promocodeString, StringComparison.OrdinalIgnoreCase));
+			if (searchedPromocode == null)
 				return PromocodeStatus.NotFound;
 
 			// Проверяем, что промокод действителен
-			if (serchedPromocode.CanBeApplied == false)
+			if (searchedPromocode.CanBeApplied == false)
 			{
 				PluginContext.Operations.AddErrorMessage(CultureHelper.GetCultureString("string_promo_code_not_available_for_use"));
 				return PromocodeStatus.NotAvailable;
