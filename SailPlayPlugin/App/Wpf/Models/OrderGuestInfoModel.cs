@@ -124,7 +124,7 @@ namespace SailPlayPlugin.App.Wpf.Models
             get { return _favoriteProductCollection; }
             set
             {
-                var newCollection = GetValideFavoriteProductCollection(value);
+                var newCollection = GetValidFavoriteProductCollection(value);
                 if (newCollection != _favoriteProductCollection)
                 {
                     _favoriteProductCollection = newCollection;
@@ -139,7 +139,7 @@ namespace SailPlayPlugin.App.Wpf.Models
             get { return _recommendationProductCollection; }
             set
             {
-                var newCollection = GetValideRecommendationProductCollection(value);
+                var newCollection = GetValidRecommendationProductCollection(value);
                 if (newCollection != _recommendationProductCollection)
                 {
                     _recommendationProductCollection = newCollection;
@@ -154,7 +154,7 @@ namespace SailPlayPlugin.App.Wpf.Models
             get { return _bonusProductCollection; }
             set
             {
-                var newCollection = GetValideRecommendationProductCollection(value);
+                var newCollection = GetValidRecommendationProductCollection(value);
                 if (newCollection != _bonusProductCollection)
                 {
                     _bonusProductCollection = newCollection;
@@ -169,7 +169,7 @@ namespace SailPlayPlugin.App.Wpf.Models
             get { return _personalActionCollection; }
             set
             {
-                var newCollection = GetValidePersonalActionCollection(value);
+                var newCollection = GetValidPersonalActionCollection(value);
                 if (newCollection != _personalActionCollection)
                 {
                     _personalActionCollection = newCollection;
@@ -185,7 +185,7 @@ namespace SailPlayPlugin.App.Wpf.Models
 
         #region Orders
 
-        public bool IsFirstOrdersHistoryView
+        public bool HasPreviousOrdersHistoryView
         {
             get
             {
@@ -201,7 +201,7 @@ namespace SailPlayPlugin.App.Wpf.Models
             }
         }
 
-        public bool IsLastOrdersHistoryView
+        public bool HasNextOrdersHistoryView
         {
             get
             {
@@ -222,7 +222,7 @@ namespace SailPlayPlugin.App.Wpf.Models
 
         #region Points
 
-        public bool IsFirstPointsHistoryView
+        public bool HasPreviousPointsHistoryView
         {
             get
             {
@@ -238,7 +238,7 @@ namespace SailPlayPlugin.App.Wpf.Models
             }
         }
 
-        public bool IsLastPointsHistoryView
+        public bool HasNextPointsHistoryView
         {
             get
             {
@@ -691,9 +691,9 @@ namespace SailPlayPlugin.App.Wpf.Models
             {
                 try
                 {
-                    Guid.TryParse(productId, out Guid parcedProductId);
+                    Guid.TryParse(productId, out Guid parsedProductId);
                     var order = PluginContext.Operations.GetOrderById(OrderId);
-                    order.AddSailPlayPreferenceProduct(parcedProductId);
+                    order.AddSailPlayPreferenceProduct(parsedProductId);
                 }
                 catch (Exception e)
                 {
@@ -711,8 +711,8 @@ namespace SailPlayPlugin.App.Wpf.Models
           
             try
             {
-                Guid.TryParse(productId, out Guid parcedProductId);
-                var dish = PluginContext.Operations.TryGetProductById(parcedProductId);
+                Guid.TryParse(productId, out Guid parsedProductId);
+                var dish = PluginContext.Operations.TryGetProductById(parsedProductId);
                 if (dish == null)
                 {
                     return false;
@@ -1091,23 +1091,23 @@ namespace SailPlayPlugin.App.Wpf.Models
 
         #endregion PersonalAction
 
-        private ObservableCollection<Product> GetValideFavoriteProductCollection(ObservableCollection<Product> collection)
+        private ObservableCollection<Product> GetValidFavoriteProductCollection(ObservableCollection<Product> collection)
         {
-            return GetValideCollection(collection, 3, () => new Product { Name = null });
+            return GetValidCollection(collection, 3, () => new Product { Name = null });
         }
 
-        private ObservableCollection<Product> GetValideRecommendationProductCollection(ObservableCollection<Product> collection)
+        private ObservableCollection<Product> GetValidRecommendationProductCollection(ObservableCollection<Product> collection)
         {
-            return GetValideCollection(collection, 3, () => new Product { Name = null });
+            return GetValidCollection(collection, 3, () => new Product { Name = null });
         }
 
 
-        private ObservableCollection<MarketingAction> GetValidePersonalActionCollection(ObservableCollection<MarketingAction> collection)
+        private ObservableCollection<MarketingAction> GetValidPersonalActionCollection(ObservableCollection<MarketingAction> collection)
         {
-            return GetValideCollection(collection, 3, () => new MarketingAction { Description = null });
+            return GetValidCollection(collection, 3, () => new MarketingAction { Description = null });
         }
 
-        private ObservableCollection<T> GetValideCollection<T>(ObservableCollection<T> collection, int maxCount, Func<T> emtpyItemGenerator)
+        private ObservableCollection<T> GetValidCollection<T>(ObservableCollection<T> collection, int maxCount, Func<T> emptyItemGenerator)
         {
             try
             {
@@ -1117,7 +1117,7 @@ namespace SailPlayPlugin.App.Wpf.Models
                     var collectionWithEmptyItem = new ObservableCollection<T>(collection);
                     for (var i = 0; i < maxCount - collection.Count; i++)
                     {
-                        collectionWithEmptyItem.Add(emtpyItemGenerator.Invoke());
+                        collectionWithEmptyItem.Add(emptyItemGenerator.Invoke());
                     }
                     return collectionWithEmptyItem;
                 }

@@ -149,11 +149,11 @@ namespace SailPlayPlugin.App.Wpf.ViewModels
 
         public RelayCommand UpOrdersHistoryIndexViewCommand =>
             new RelayCommand(_ => { Model?.UpOrdersHistoryIndexView(); },
-                _ => Model?.IsLastOrdersHistoryView ?? false);
+                _ => Model?.HasNextOrdersHistoryView ?? false);
 
         public RelayCommand DownOrdersHistoryIndexViewCommand =>
             new RelayCommand(_ => { Model?.DownOrdersHistoryIndexView(); },
-                _ => Model?.IsFirstOrdersHistoryView ?? false);
+                _ => Model?.HasPreviousOrdersHistoryView ?? false);
 
         public RelayCommand OrdersHistorySelectCommand =>
             new RelayCommand(_ => { Model?.OrdersHistorySelect(); },
@@ -161,11 +161,11 @@ namespace SailPlayPlugin.App.Wpf.ViewModels
 
         public RelayCommand UpPointsHistoryIndexViewCommand =>
             new RelayCommand(_ => { Model?.UpPointsHistoryIndexView(); },
-                _ => Model?.IsLastPointsHistoryView ?? false);
+                _ => Model?.HasNextPointsHistoryView ?? false);
 
         public RelayCommand DownPointsHistoryIndexViewCommand =>
             new RelayCommand(_ => { Model?.DownPointsHistoryIndexView(); },
-                _ => Model?.IsFirstPointsHistoryView ?? false);
+                _ => Model?.HasPreviousPointsHistoryView ?? false);
 
         public RelayCommand PointsHistorySelectCommand =>
             new RelayCommand(_ => { Model?.PointsHistorySelect(); },
