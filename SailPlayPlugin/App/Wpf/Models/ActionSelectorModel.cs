@@ -129,8 +129,8 @@ namespace SailPlayPlugin.App.Wpf.Models
             {
                 try
                 {
-                    var orderMini = PluginContext.Operations.GetOrderById(_orderId);
-                    BarcodeScannedHelper.OnBarcodeScanned(value, orderMini, null, ViewManager);
+                    var order = PluginContext.Operations.GetOrderById(_orderId);
+                    BarcodeScannedHelper.OnBarcodeScanned(value, order, null, ViewManager);
                 }
                 catch (Exception e)
                 {

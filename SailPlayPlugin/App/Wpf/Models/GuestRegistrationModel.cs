@@ -168,7 +168,7 @@ namespace SailPlayPlugin.App.Wpf.Models
         public void Registration()
         {
             SetLoadingMessage();
-            Task.Run(Threading);
+            Task.Run(RegisterGuest);
         }
         public bool CanRegistration()
         {
@@ -202,7 +202,7 @@ namespace SailPlayPlugin.App.Wpf.Models
             base.Dispose(disposing);
         }
 
-        private void Threading()
+        private void RegisterGuest()
         {
             try
             {
@@ -226,10 +226,10 @@ namespace SailPlayPlugin.App.Wpf.Models
                 var userInfo = response.Data;
 
                 var isCreatedUser = userInfo?.Status == ResponceStatus.Ok;
-                var isCreatedCardNumber = new CardNumberValidator().Validate(CardNumber).IsValid is false;
+                var isCardNumberMissing = new CardNumberValidator().Validate(CardNumber).IsValid is false;
 
                 // Данный этап выполняется если отсутствует пользователь и не передается номер карты
-                if (isCreatedUser is false && isCreatedCardNumber)
+                if (isCreatedUser is false && isCardNumberMissing)
                 {
                     SetLoadingMessage(CultureHelper.GetCultureString("string_create_guest_by_phone_number"));
 
@@ -248,7 +248,7 @@ namespace SailPlayPlugin.App.Wpf.Models
                     PluginContext.Operations.AddNotificationMessage(CultureHelper.GetCultureString("string_guest_registered_successfully"));
                 }
                 // Данный этап выполняется если отсутствует пользователь и передается номер карты
-                else if (isCreatedUser is false && isCreatedCardNumber is false)
+                else if (isCreatedUser is false && isCardNumberMissing is false)
                 {
                     SetLoadingMessage(CultureHelper.GetCultureString("string_creating_guest_by_phone_number_with_attached_card"));
 
@@ -268,7 +268,7 @@ namespace SailPlayPlugin.App.Wpf.Models
                     }
                 }
                 // Данный этап выполняется если имеется пользователь и передается номер новой карты
-                else if (isCreatedUser && isCreatedCardNumber is false)
+                else if (isCreatedUser && isCardNumberMissing is false)
                 {
                     SetLoadingMessage(CultureHelper.GetCultureString("string_linking_new_card_to_guest"));
 

@@ -168,7 +168,7 @@ namespace SailPlayPlugin.App.Wpf.Models
         public void NewCardRegistration()
         {
             SetLoadingMessage();
-            Task.Run(Threading);
+            Task.Run(RegisterNewCard);
         }
         public bool CanNewCardRegistration()
         {
@@ -204,7 +204,7 @@ namespace SailPlayPlugin.App.Wpf.Models
             base.Dispose(disposing);
         }
 
-        private void Threading()
+        private void RegisterNewCard()
         {
             try
             {

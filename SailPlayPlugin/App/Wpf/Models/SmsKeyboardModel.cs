@@ -88,7 +88,7 @@ namespace SailPlayPlugin.App.Wpf.Models
             }
         }
 
-        public void ShowPromocodeKeyboard()
+        public void ShowSmsCodeKeyboard()
         {
             try
             {

@@ -32,7 +32,7 @@ namespace SailPlayPlugin.App.Wpf.ViewModels
         public RelayCommand SendCodeButtonCommand =>
             new RelayCommand(_ => { Model?.SendSmsCode(); }, _ => NumberSecondsBeforeSending == 0);
         public RelayCommand ShowSmsCodeKeyboardCommand =>
-            new RelayCommand(_ => { Model?.ShowPromocodeKeyboard(); });
+            new RelayCommand(_ => { Model?.ShowSmsCodeKeyboard(); });
         public RelayCommand CancelCommand =>
             new RelayCommand(_ => { Model?.Cancel(); });
         public RelayCommand OkCommand =>
