@@ -23,6 +23,9 @@ namespace SailPlayPlugin.Tests
             using var f = new Front();
             Assert.Equal(new[] { Consts.SailPlaySystemKey, Consts.SailPlayDiscountSystemKey }, f.Host.PaymentSystems.Select(p => p.PaymentSystemKey));
             Assert.Single(f.Host.ChequeTaskProcessors);
+            var failure = new InvalidOperationException("fatal");
+            Serilog.Log.Fatal(failure, "Fatal {Code}", 1);
+            Assert.Contains(f.Host.LogEntries, e => e.Level == "ERROR" && e.Message == "Fatal 1" && e.Exception == failure);
             f.Stop();
             Assert.Empty(f.Host.PaymentSystems);
             Assert.Empty(f.Host.ChequeTaskProcessors);
