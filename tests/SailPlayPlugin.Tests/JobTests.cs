@@ -61,6 +61,18 @@ namespace SailPlayPlugin.Tests
             }
         }
 
+        [Fact]
+        public void SettingsChangedAfterCacheExpiry()
+        {
+            using var f = new Front();
+            var path = Path.Combine(f.Configs, "sail_play_plugin_config.xml");
+            File.WriteAllText(path, File.ReadAllText(path).Replace("Verefication>false<", "Verefication>true<"));
+            PluginContext.AppCache.Remove(nameof(App.Models.PluginConfig));
+            var id = f.NewOrder();
+            f.Host.ScanBarcode(id, Front.Phone);
+            Assert.True(f.Host.GetOrder(id).GetCheckinData().IsNeedSmsVerification);
+        }
+
         [Theory]
         [InlineData(Consts.IikoUserPin, "Managed to get plugin account by pincode.")]
         [InlineData("0000", "Failed to get plugin account by pincode.")]

@@ -50,8 +50,7 @@ namespace SailPlayPlugin.App.DependencyInjection.Modules
             Kernel.Bind<IPluginConfig>()
                 .ToMethod(context => PluginContext.AppCache.GetOrAdd(
                     nameof(PluginConfig), PluginConfigHelper.Load, DateTimeOffset.Now.AddMinutes(1)
-                ))
-                .InSingletonScope();
+                ));
             
             Kernel.Bind<IUserClient>()
                 .ToMethod(context => new UserClient(PluginContext.Config.ToSailPlayConfig()))
@@ -75,8 +74,7 @@ namespace SailPlayPlugin.App.DependencyInjection.Modules
             Kernel.Bind<IMtsConfig>()
                 .ToMethod(context => PluginContext.AppCache.GetOrAdd(
                     nameof(MtsConfig), MtsConfigHelper.Load, DateTimeOffset.Now.AddMinutes(1)
-                ))
-                .InSingletonScope();
+                ));
 
             Kernel.Bind<IPremiumClient>()
                 .ToMethod(context => new PremiumClient(PluginContext.MtsConfig, PluginContext.AppCache))
