@@ -20,11 +20,13 @@ namespace SailPlayPlugin.App.DependencyInjection.Controllers
 
         public void ResetModule()
         {
+            Kernel?.Dispose();
             Kernel = new StandardKernel(Module);
         }
 
         public void SetModule(NinjectModule ninjectModule)
         {
+            Kernel?.Dispose();
             Kernel = new StandardKernel(ninjectModule);
         }
 
@@ -38,6 +40,7 @@ namespace SailPlayPlugin.App.DependencyInjection.Controllers
         {
             if(disposing)
             {
+                Kernel?.Dispose();
                 Module?.Dispose();
             }
         }
