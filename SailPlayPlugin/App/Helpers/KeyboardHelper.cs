@@ -30,7 +30,7 @@ namespace SailPlayPlugin.App.Helpers
 			}
 			catch (Exception)
 			{
-				return string.Empty;
+				throw;
 			}
 			finally
 			{
