@@ -20,13 +20,12 @@ namespace SailPlayPlugin.App.Wpf.Models
         public ActionSelectorModel(Guid orderId, IViewManager viewManager, Action<System.Exception> onError)
         {
             ViewManager = viewManager;
+            _orderId = orderId;
+            _onError = onError;
             SetLoadingMessage();
 
             Task.Run(() =>
             {
-                _orderId = orderId;
-                _onError = onError;
-
                 ClearLoadingMessage();
             });
         }

@@ -119,12 +119,12 @@ namespace SailPlayPlugin.App.Wpf.Models
 
         public GuestCheckinModel(Guid orderId, IViewManager viewManager, Action<Exception> onError)
         {
+            _orderId = orderId;
+            _viewManager = viewManager;
+            _onError = onError;
             SetLoadingMessage();
             System.Threading.Tasks.Task.Run(() =>
             {
-                _orderId = orderId;
-                _viewManager = viewManager;
-                _onError = onError;
                 LoadCheckinData();
                 ClearLoadingMessage();
             });

@@ -191,18 +191,23 @@ namespace SailPlayPlugin.App.Wpf.Models
             {
                 PluginContext.ViewSession.ShowView(() => ActionSelectorView.Generator(orderId.Value, viewManager, onError));
             }
+            _phone = phone;
+            _orderId = orderId;
+            _viewManager = viewManager;
+            _onError = onError;
             SetLoadingMessage();
             System.Threading.Tasks.Task.Run(() =>
             {
                 try
                 {
-                    _phone = phone;
-                    _orderId = orderId;
-                    _viewManager = viewManager;
-                    _onError = onError;
                     SetLoadingMessage(CultureHelper.GetCultureString("string_getting_information_about_guest"));
 
                     LoadUserInfo();
+                }
+                catch (Exception exception)
+                {
+                    Log.Error(exception, exception.Message);
+                    PluginContext.Operations.AddErrorMessage(string.Format(CultureHelper.GetCultureString("string_failed_to_get_information_about_user_number"), _phone));
                 }
                 finally
                 {

@@ -612,15 +612,14 @@ namespace SailPlayPlugin.App.Wpf.Models
 
         public OrderGuestInfoModel(Guid orderId, IViewManager viewManager, Action<Exception> onError)
         {
+            OrderId = orderId;
+            _viewManager = viewManager;
+            _onError = onError;
             SetLoadingMessage();
             Task.Run(() =>
             {
                 try
                 {
-                    OrderId = orderId;
-                    _viewManager = viewManager;
-                    _onError = onError;
-
                     PromocodeTitle = CultureHelper.GetCultureString("string_promocode");
 
                     GuestInfoVisibility = Visibility.Visible;
