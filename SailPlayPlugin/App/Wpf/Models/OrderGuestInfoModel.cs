@@ -208,7 +208,7 @@ namespace SailPlayPlugin.App.Wpf.Models
                 try
                 {
                     var allCount = _ordersHistoryList?.Count ?? 0;
-                    return OrdersHistoryIndexView < (allCount / 7);
+                    return OrdersHistoryIndexView < ((allCount - 1) / 7);
                 }
                 catch (Exception ex)
                 {
@@ -245,7 +245,7 @@ namespace SailPlayPlugin.App.Wpf.Models
                 try
                 {
                     var allCount = _pointsHistoryList?.Count ?? 0;
-                    return PointsHistoryIndexView < (allCount / 7);
+                    return PointsHistoryIndexView < ((allCount - 1) / 7);
                 }
                 catch (Exception ex)
                 {
