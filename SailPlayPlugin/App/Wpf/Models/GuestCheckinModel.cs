@@ -272,6 +272,11 @@ namespace SailPlayPlugin.App.Wpf.Models
                     SetLoadingMessage(CultureHelper.GetCultureString("string_opening_information_about_guest"));
                     PluginContext.ViewSession.ShowView(() => OrderGuestInfoView.Generator(_orderId, _viewManager, _onError));
                 }
+                catch (Exception exception)
+                {
+                    Log.Error(exception, exception.Message);
+                    PluginContext.Operations.AddErrorMessage(string.Format(CultureHelper.GetCultureString("string_failed_to_get_information_about_user_number"), string.IsNullOrWhiteSpace(Phone) ? CardNumber : Phone));
+                }
                 finally
                 {
                     ClearLoadingMessage();

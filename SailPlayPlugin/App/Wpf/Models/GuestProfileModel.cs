@@ -398,6 +398,7 @@ namespace SailPlayPlugin.App.Wpf.Models
                 catch (Exception exception)
                 {
                     Log.Error(exception, exception.Message);
+                    PluginContext.Operations.AddErrorMessage(CultureHelper.GetCultureString("string_failed_to_save_user_data"));
                 }
                 finally
                 {

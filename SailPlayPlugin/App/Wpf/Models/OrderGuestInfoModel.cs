@@ -839,6 +839,11 @@ namespace SailPlayPlugin.App.Wpf.Models
                     }
                     IsPromocodeActivated = !IsPromocodeActivated;
                 }
+                catch (Exception e)
+                {
+                    Log.Error(e, e.Message);
+                    PluginContext.Operations.AddErrorMessage(CultureHelper.GetCultureString("string_promo_code_not_available_for_use"));
+                }
                 finally
                 {
                     ClearLoadingMessage();

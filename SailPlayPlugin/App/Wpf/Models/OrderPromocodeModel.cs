@@ -97,7 +97,8 @@ namespace SailPlayPlugin.App.Wpf.Models
                 if (promocode != Promocode)
                 {
                     ClearingInput();
-                    Promocode = promocode;
+                    if (!IsPromoCodeApplied)
+                        Promocode = promocode;
                 }
             }
             catch (Exception e)
@@ -123,6 +124,7 @@ namespace SailPlayPlugin.App.Wpf.Models
                 catch (Exception e)
                 {
                     Log.Error(e, "Failed to apply promo code {Promocode}: {ErrorMessage}", Promocode, e.Message);
+                    PluginContext.Operations.AddErrorMessage(CultureHelper.GetCultureString("string_promo_code_not_available_for_use"));
                 }
                 finally
                 {
